@@ -1,0 +1,10 @@
+namespace VelteRex
+{
+    public enum AlarmLevel
+    {
+        Note,
+        Warning,
+        Error,
+        Fatal
+    }
+}
