@@ -33,8 +33,9 @@ static class Program
                 profile.Images.Add(new ImageInfo("km0_boot_all.bin", 0x08000000, 0x08003FFF, false, 1, true, "boot"));
                 JsonUtils.SaveToFile(args[0], profile, true);
                 bool same = profile.Equals(JsonUtils.LoadFromFile(args[0], typeof(PrivevioDeviceProfile), true));
-                Console.WriteLine("Profile written to {0} and read back: {1}", args[0], same);
-                AlarmUtils.HandleAlarm(form, same ? AlarmLevel.Note : AlarmLevel.Error, "Profile written to {0} and read back: {1}", args[0], same);
+                string outcome = string.Format("Profile written to {0} and read back: {1}", args[0], same);
+                Console.WriteLine(outcome);
+                AlarmUtils.HandleAlarm(form, same ? AlarmLevel.Note : AlarmLevel.Error, outcome);
             }).Start();
         };
 

@@ -139,7 +139,7 @@ namespace System.Management
 
     public class ManagementObjectSearcher : IDisposable
     {
-        public const string DeviceFileVariable = "WMI_DEVICE_FILE";
+        private const string DeviceFileVariable = "WMI_DEVICE_FILE";
 
         private readonly string m_Query;
 
