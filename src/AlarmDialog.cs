@@ -98,6 +98,7 @@ namespace VelteRex
             {
                 m_Timer.Stop();
                 m_Timer.Enabled = false;
+                m_Timer.Dispose();
             }
         }
 

@@ -29,7 +29,7 @@ namespace VelteRex
         /// <returns></returns>
         public static byte[] Encrypt(byte[] src, int key)
         {
-            string strKey = key.ToString("X");
+            string strKey = key.ToString("X8");
             byte[] bKey = Encoding.UTF8.GetBytes(strKey.Substring(0, 8));
 
             MemoryStream ms = new MemoryStream(src);
@@ -66,7 +66,7 @@ namespace VelteRex
         /// <returns></returns>
         public static byte[] Decrypt(byte[] src, int key)
         {
-            string strKey = key.ToString("X");
+            string strKey = key.ToString("X8");
             byte[] bKey = Encoding.UTF8.GetBytes(strKey.Substring(0, 8));
 
             MemoryStream ms = new MemoryStream(src);
@@ -101,7 +101,7 @@ namespace VelteRex
                 return null;
 
             string retVal = null;
-            string strKey = key.ToString("X");
+            string strKey = key.ToString("X8");
             byte[] bKey = Encoding.UTF8.GetBytes(strKey.Substring(0, 8));
 
             using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
@@ -131,7 +131,7 @@ namespace VelteRex
                 return null;
 
             string retVal = null;
-            string strKey = key.ToString("X");
+            string strKey = key.ToString("X8");
             byte[] bKey = Encoding.UTF8.GetBytes(strKey.Substring(0, 8));
 
             using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())

@@ -69,9 +69,8 @@ namespace VelteRex
             ManagementScope msScope = new ManagementScope(new ManagementPath(@"\\.\root\cimv2"), coOption);
 
             ObjectQuery oQuery = new ObjectQuery("SELECT * FROM " + WmiHardwareType.Win32_PnPEntity.ToString());
-            ManagementObjectSearcher mosSearcher = new ManagementObjectSearcher(msScope, oQuery);
-            ManagementObjectCollection moCol = mosSearcher.Get();
-
+            using (ManagementObjectSearcher mosSearcher = new ManagementObjectSearcher(msScope, oQuery))
+            using (ManagementObjectCollection moCol = mosSearcher.Get())
             using (ManagementObjectCollection.ManagementObjectEnumerator moEnum = moCol.GetEnumerator())
             {
                 foreach (ManagementObject mo in moCol)
@@ -90,6 +89,8 @@ namespace VelteRex
                             }
                         }
                     }
+
+                    mo.Dispose();
                 }
             }
 
@@ -104,9 +105,8 @@ namespace VelteRex
             ManagementScope msScope = new ManagementScope(new ManagementPath(@"\\.\root\cimv2"), coOption);
 
             ObjectQuery oQuery = new ObjectQuery("SELECT * FROM Win32_SerialPort");
-            ManagementObjectSearcher mosSearcher = new ManagementObjectSearcher(msScope, oQuery);
-            ManagementObjectCollection moCol = mosSearcher.Get();
-
+            using (ManagementObjectSearcher mosSearcher = new ManagementObjectSearcher(msScope, oQuery))
+            using (ManagementObjectCollection moCol = mosSearcher.Get())
             using (ManagementObjectCollection.ManagementObjectEnumerator moEnum = moCol.GetEnumerator())
             {
                 foreach (ManagementObject mo in moCol)
@@ -126,6 +126,8 @@ namespace VelteRex
                             }
                         }
                     }
+
+                    mo.Dispose();
                 }
             }
 

@@ -95,7 +95,7 @@ namespace VelteRex
 
         public bool IsFlashAddress(uint address)
         {
-            return address >= FlashStartAddress;
+            return (address >= FlashStartAddress) && (address < RamStartAddress);
         }
 
         public System.Version GetVersion()
@@ -392,14 +392,15 @@ namespace VelteRex
                     (src.StartAddress != this.StartAddress) ||
                     (src.EndAddress != this.EndAddress) ||
                     (src.FullErase != this.FullErase) ||
-                    (src.MemoryType != this.MemoryType));
+                    (src.MemoryType != this.MemoryType) ||
+                    (src.Mandatory != this.Mandatory));
 
             return bRet;
         }
 
         public override int GetHashCode()
         {
-            return this.ImageName.GetHashCode() + 
+            return (this.ImageName ?? string.Empty).GetHashCode() + 
                    this.StartAddress.GetHashCode() + 
                    this.EndAddress.GetHashCode() + 
                    this.FullErase.GetHashCode() +

@@ -63,7 +63,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         internal ManagementObject(Dictionary<string, string> values)
         {
@@ -75,6 +75,10 @@ namespace System.Management
         public object this[string propertyName]
         {
             get { return Properties[propertyName].Value; }
+        }
+
+        public void Dispose()
+        {
         }
     }
 

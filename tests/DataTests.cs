@@ -43,6 +43,10 @@ public class DataTests
         Assert.NotEqual("device 密码", secret);
         Assert.Equal("device 密码", EncryptUtils.Decrypt(secret, 0x12345678));
 
+        // a key below 0x10000000 still gives eight hex digits
+        Assert.Equal(data.Concat(new byte[4]), EncryptUtils.Decrypt(EncryptUtils.Encrypt(data, 0x1234), 0x1234));
+        Assert.Equal("device", EncryptUtils.Decrypt(EncryptUtils.Encrypt("device", 0x1234), 0x1234));
+
         Assert.Null(EncryptUtils.Encrypt("", 0x12345678));
         Assert.Null(EncryptUtils.Decrypt("", 0x12345678));
     }
