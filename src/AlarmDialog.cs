@@ -71,7 +71,7 @@ namespace VelteRex
             {
                 m_Timer = new Timer();
                 m_Timer.Tick += OnTimerTick;
-                m_Timer.Interval = (1000) * 1;
+                m_Timer.Interval = 1000;
                 m_Timer.Enabled = true;
                 m_Timer.Start();
 

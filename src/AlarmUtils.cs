@@ -11,21 +11,20 @@ namespace VelteRex
         {
             try
             {
-                string info = text;
                 switch (level)
                 {
                     case AlarmLevel.Warning:
-                        AlarmDialog.Show(owner, info, "WARNING");
+                        AlarmDialog.Show(owner, text, "WARNING");
                         break;
                     case AlarmLevel.Error:
-                        AlarmDialog.Show(owner, info, "ERROR");
+                        AlarmDialog.Show(owner, text, "ERROR");
                         break;
                     case AlarmLevel.Fatal:
-                        AlarmDialog.Show(owner, info, "FATAL ERROR");
+                        AlarmDialog.Show(owner, text, "FATAL ERROR");
                         owner.Close();
                         break;
                     default:
-                        AlarmDialog.Show(owner, info, "NOTE");
+                        AlarmDialog.Show(owner, text, "NOTE");
                         break;
                 }
             }

@@ -29,7 +29,7 @@ namespace VelteRex
 
         public static void SetValue(this NumericUpDown numericUpDown, int value)
         {
-            decimal realValue = (decimal)value;
+            decimal realValue = value;
 
             if (realValue < numericUpDown.Minimum)
             {
