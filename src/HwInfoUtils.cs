@@ -71,7 +71,6 @@ namespace VelteRex
             ObjectQuery oQuery = new ObjectQuery("SELECT * FROM " + WmiHardwareType.Win32_PnPEntity.ToString());
             using (ManagementObjectSearcher mosSearcher = new ManagementObjectSearcher(msScope, oQuery))
             using (ManagementObjectCollection moCol = mosSearcher.Get())
-            using (ManagementObjectCollection.ManagementObjectEnumerator moEnum = moCol.GetEnumerator())
             {
                 foreach (ManagementObject mo in moCol)
                 {
@@ -107,7 +106,6 @@ namespace VelteRex
             ObjectQuery oQuery = new ObjectQuery("SELECT * FROM Win32_SerialPort");
             using (ManagementObjectSearcher mosSearcher = new ManagementObjectSearcher(msScope, oQuery))
             using (ManagementObjectCollection moCol = mosSearcher.Get())
-            using (ManagementObjectCollection.ManagementObjectEnumerator moEnum = moCol.GetEnumerator())
             {
                 foreach (ManagementObject mo in moCol)
                 {
